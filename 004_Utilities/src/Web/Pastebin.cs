@@ -18,8 +18,12 @@ namespace Utilities.Web
             Unlisted = 1,
             Private = 2
         }
-        private const string LoginURL = "https://pastebin.com/api/api_login.php";
-        private const string PostURL = "https://pastebin.com/api/api_post.php";
+        /// <summary>
+        /// Address of the service's API folder; login and post go to the scripts below it.
+        /// </summary>
+        public static string ApiURL { get; set; } = "https://pastebin.com/api/";
+        private static string LoginURL => ApiURL + "api_login.php";
+        private static string PostURL => ApiURL + "api_post.php";
         /// <summary>
         /// Empty means pastes are posted as guest; Login sets it.
         /// </summary>

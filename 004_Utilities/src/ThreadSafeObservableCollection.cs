@@ -12,11 +12,11 @@ namespace Utilities
     /// Raises CollectionChanged for each handler on the dispatcher of the thread that subscribed
     /// it.
     /// </summary>
-    public class MTObservableCollection<T> : ObservableCollection<T>
+    public class ThreadSafeObservableCollection<T> : ObservableCollection<T>
     {
         private readonly Dictionary<NotifyCollectionChangedEventHandler, CollectionChangedWrapperEventData> collectionChangedHandlers;
 
-        public MTObservableCollection()
+        public ThreadSafeObservableCollection()
         {
             this.collectionChangedHandlers = new Dictionary<NotifyCollectionChangedEventHandler, CollectionChangedWrapperEventData>();
         }
