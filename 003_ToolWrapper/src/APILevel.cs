@@ -51,5 +51,7 @@ namespace ToolWrapper
         /// </summary>
         [Description("Template for API 20")]
         Template = 20,
+        [Description("6.0 Marshmallow")]
+        Android6 = 23,
     }
 }

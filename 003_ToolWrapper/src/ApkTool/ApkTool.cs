@@ -265,7 +265,7 @@ namespace ToolWrapper.ApkTool
             // Placeholder 6 inserts the caller's extra options verbatim, right after the "d"
             // command. The framework and no-resources options are empty strings when unused, which
             // leaves only extra spaces in the command line.
-            string arguments = string.Format("-Xmx{5} -jar \"{0}\" d {6} -s {4} {1} -f \"{2}\" \"{3}\"", apkToolPath, usedFramework, apk, outputPath, noResources, ExternalSettings.Instance.ApkToolMaxHeapSize, additionalApkToolDecompileCommands);
+            string arguments = string.Format("-Xmx{5} -jar \"{0}\" d {6} -s {4} {1} -f \"{2}\" -o \"{3}\"", apkToolPath, usedFramework, apk, outputPath, noResources, ExternalSettings.Instance.ApkToolMaxHeapSize, additionalApkToolDecompileCommands);
             Logger.LogDebug("ApkTool args: " + arguments);
             var startInfo = new ProcessStartInfo(javaPath, arguments)
                                 {
@@ -361,7 +361,7 @@ namespace ToolWrapper.ApkTool
             string customAapt = useDedicatedAapt ? string.Format("-a \"{0}\"", aaptPath) : "";
             // Placeholder 5 inserts the extra build options verbatim, right after the "b" command
             // and before the aapt option.
-            string arguments = string.Format("-Xmx{4} -jar \"{0}\" b {5} {3} \"{1}\" \"{2}\"", apkToolPath, apkDir, outputApk, customAapt, ExternalSettings.Instance.ApkToolMaxHeapSize, additionalApkToolCompileCommands);
+            string arguments = string.Format("-Xmx{4} -jar \"{0}\" b {5} {3} \"{1}\" -o \"{2}\"", apkToolPath, apkDir, outputApk, customAapt, ExternalSettings.Instance.ApkToolMaxHeapSize, additionalApkToolCompileCommands);
             Logger.LogDebug("ApkTool args: " + arguments);
             var startInfo = new ProcessStartInfo(javaPath, arguments)
             {
@@ -424,8 +424,8 @@ namespace ToolWrapper.ApkTool
             }
 
             // Unlike the other calls, this one sets no heap size and no working directory. The tag
-            // is appended unquoted as the last argument.
-            string arguments = string.Format("-jar \"{0}\" if \"{1}\" {2}", apkToolPath, frameworkApk, tag);
+            // is passed unquoted with -t, and only when there is one.
+            string arguments = string.Format("-jar \"{0}\" if \"{1}\" {2}", apkToolPath, frameworkApk, string.IsNullOrEmpty(tag) ? "" : "-t " + tag);
             var startInfo = new ProcessStartInfo(javaPath, arguments)
             {
                 CreateNoWindow = true,
