@@ -190,7 +190,7 @@ namespace Utilities
             return MessageBoxResult.Cancel;
         }
 
-        public static MessageBoxResult ShowDialog(string text, string title, MessageBoxButton buttons)
+        public static MessageBoxResult ShowDialog(string text, string title, MessageBoxButton buttons = MessageBoxButton.OK)
         {
             Window activeWindow = null;
             Application.Current.Dispatcher.Invoke(() => {

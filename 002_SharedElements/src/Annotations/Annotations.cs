@@ -117,6 +117,15 @@ namespace SharedElements.Annotations
     }
 
     /// <summary>
+    /// Indicates that the method raises PropertyChanged for the property named by its argument
+    /// (the calling property when the argument is left out).
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = true)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+    }
+
+    /// <summary>
     /// Indicates that the value of the marked element could never be null.
     /// </summary>
     /// <example>

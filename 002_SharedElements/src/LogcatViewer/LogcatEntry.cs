@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using ICSharpCode.AvalonEdit.Highlighting;
 using LogFramework;
 
 namespace SharedElements.LogcatViewer

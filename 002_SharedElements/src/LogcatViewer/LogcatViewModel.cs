@@ -612,7 +612,7 @@ namespace SharedElements.LogcatViewer
                 string url, statusText;
                 // Posted as unlisted. On success url holds the paste address, and on failure
                 // statusText holds the reason.
-                bool result = Pastebin.Send(bd.ToString(), title, PasteVisibility.Unlisted, out url, out statusText);
+                bool result = Pastebin.Send(bd.ToString(), title, Pastebin.PasteVisibility.Unlisted, out url, out statusText);
 
                 // Open it
                 if (result)

@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using AndroidDebugBridge;
+using SharedElements.DeviceScreenshot;
+using Xunit;
+
+namespace Tests.SharedElements
+{
+    /// <summary>
+    /// The screenshot job through the screenshot window's view model, on stand-in devices.
+    /// </summary>
+    public class DeviceMonitorViewModelTests : IDisposable
+    {
+        public DeviceMonitorViewModelTests()
+        {
+            TestEnvironment.Prepare();
+        }
+
+        public void Dispose()
+        {
+            DeviceMonitor.StopMonitoring();
+        }
+
+        [Fact]
+        public async Task TwoDevicesAreListedAndTheFirstOnesScreenIsTaken()
+        {
+            var devices = TestEnvironment.NewDevices("HT4A1", "ZX1G2");
+            var screen = TestEnvironment.Png(8, 12);
+            File.WriteAllBytes(Path.Combine(devices, "HT4A1", "screen.png"), screen);
+
+            var viewModel = new DeviceMonitorViewModel();
+
+            Assert.Equal(new[] { "HT4A1 (device)", "ZX1G2 (device)" }, viewModel.Devices.Select(d => d.ToString()));
+            Assert.Equal("HT4A1", viewModel.SelectedDevice.SerialNumber);
+            Assert.True(viewModel.CanTakeScreenshot);
+            Assert.Equal(screen, await viewModel.TakeScreenshotAsync());
+            Assert.True(viewModel.CanTakeScreenshot);
+        }
+
+        [Fact]
+        public async Task AnOfflineDeviceGivesNoScreenshotUntilTheMonitorSeesItOnline()
+        {
+            var devices = TestEnvironment.NewDevices("HT4A1");
+            File.WriteAllText(Path.Combine(devices, "HT4A1", "state"), "offline");
+            File.WriteAllBytes(Path.Combine(devices, "HT4A1", "screen.png"), TestEnvironment.Png(4, 4));
+
+            var viewModel = new DeviceMonitorViewModel();
+            Assert.True(viewModel.SelectedDevice.IsOffline);
+            Assert.False(viewModel.CanTakeScreenshot);
+            Assert.Null(await viewModel.TakeScreenshotAsync());
+
+            File.WriteAllText(Path.Combine(devices, "HT4A1", "state"), "device");
+            for (var i = 0; i < 50 && !viewModel.CanTakeScreenshot; i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.False(viewModel.SelectedDevice.IsOffline);
+            Assert.NotNull(await viewModel.TakeScreenshotAsync());
+        }
+
+        [Fact]
+        public async Task ADeviceWithoutAScreenGivesNoData()
+        {
+            TestEnvironment.NewDevices("HT4A1");
+
+            Assert.Null(await new DeviceMonitorViewModel().TakeScreenshotAsync());
+        }
+    }
+}
