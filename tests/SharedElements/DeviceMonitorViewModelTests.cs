@@ -24,11 +24,13 @@ namespace Tests.SharedElements
         }
 
         [Fact]
-        public async Task TwoDevicesAreListedAndTheFirstOnesScreenIsTaken()
+        public async Task TwoDevicesAreListedAndTheSelectedOnesScreenIsTaken()
         {
             var devices = TestEnvironment.NewDevices("HT4A1", "ZX1G2");
             var screen = TestEnvironment.Png(8, 12);
+            var secondScreen = TestEnvironment.Png(6, 4);
             File.WriteAllBytes(Path.Combine(devices, "HT4A1", "screen.png"), screen);
+            File.WriteAllBytes(Path.Combine(devices, "ZX1G2", "screen.png"), secondScreen);
 
             var viewModel = new DeviceMonitorViewModel();
 
@@ -37,6 +39,9 @@ namespace Tests.SharedElements
             Assert.True(viewModel.CanTakeScreenshot);
             Assert.Equal(screen, await viewModel.TakeScreenshotAsync());
             Assert.True(viewModel.CanTakeScreenshot);
+
+            viewModel.SelectedDevice = viewModel.Devices[1];
+            Assert.Equal(secondScreen, await viewModel.TakeScreenshotAsync());
         }
 
         [Fact]

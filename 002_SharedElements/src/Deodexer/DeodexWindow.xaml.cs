@@ -166,13 +166,12 @@ namespace SharedElements.Deodexer
     }
 
     /// <summary>
-    /// Starts as true in the constructor; the check box binds OneWay, so ticking it does not write
-    /// back here.
+    /// Starts as true in the constructor; the check box writes the user's choice back here.
     /// </summary>
     public bool RemoveSuccessfulFilesFromList
     {
       get { return _RemoveSuccessfulFilesFromList; }
-      private set
+      set
       {
         _RemoveSuccessfulFilesFromList = value;
         PropertyChange();
@@ -182,7 +181,7 @@ namespace SharedElements.Deodexer
     public bool OpenOutputFolderWhenDone
     {
       get { return _OpenOutputFolderWhenDone; }
-      private set
+      set
       {
         _OpenOutputFolderWhenDone = value;
         PropertyChange();

@@ -37,7 +37,7 @@ namespace SharedElements.DeviceScreenshot
 
         private Device _SelectedDevice;
         /// <summary>
-        /// Gets the selected device.
+        /// Gets or sets the selected device.
         /// </summary>
         /// <value>
         /// The selected device.
@@ -45,7 +45,7 @@ namespace SharedElements.DeviceScreenshot
         public Device SelectedDevice
         {
             get { return _SelectedDevice; }
-            private set
+            set
             {
                 _SelectedDevice = value;
                 // Selecting a device also sets whether a screenshot is allowed: only a non-null

@@ -36,7 +36,7 @@ namespace SharedElements.DeviceScreenshot
 
         private ScreenshotViewModel _SelectedScreenshot;
         /// <summary>
-        /// Gets the selected screenshot.
+        /// Gets or sets the selected screenshot.
         /// </summary>
         /// <value>
         /// The selected screenshot.
@@ -44,7 +44,7 @@ namespace SharedElements.DeviceScreenshot
         public ScreenshotViewModel SelectedScreenshot
         {
             get { return _SelectedScreenshot; }
-            private set
+            set
             {
                 _SelectedScreenshot = value;
                 CanDeleteScreenshot = value != null;
@@ -158,8 +158,8 @@ namespace SharedElements.DeviceScreenshot
 
         private async void btnReplaceScreenshot_Click(object sender, RoutedEventArgs e)
         {
-            // The list box binds the selection one way, so SelectedScreenshot only changes in this
-            // code: it is the latest new screenshot, or null after a delete.
+            // SelectedScreenshot is the entry the user picked in the list, or the latest new
+            // screenshot; null after a delete.
             if (SelectedScreenshot == null) return;
             try
             {

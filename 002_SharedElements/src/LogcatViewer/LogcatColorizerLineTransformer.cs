@@ -36,11 +36,12 @@ namespace SharedElements.LogcatViewer
         protected override void ColorizeLine(DocumentLine line)
         {
             string text = Document.GetText(line.Offset, line.Length);
-            // Only lines longer than two characters are coloured, so a bare "E/" keeps the default
-            // colour.
-            if (text.Length > 2)
+            // Each line is a LogcatEntry.ToString(): the 11-character "[HH:mm:ss] " time stamp,
+            // then the priority. Only lines longer than both are coloured, so a bare "E/" after the
+            // time stamp keeps the default colour.
+            if (text.Length > 13)
             {
-                string type = text.Substring(0, 2);
+                string type = text.Substring(11, 2);
                 // Unknown prefixes fall back to black; D and V share blue.
                 Brush brush = Brushes.Black;
                 switch (type)
