@@ -24,9 +24,12 @@ namespace White.Core
             Process = process;
         }
 
+        /// <summary>
+        /// Null for a process that has exited.
+        /// </summary>
         public static Application Attach(Process process)
         {
-            return new Application(process);
+            return process.HasExited ? null : new Application(process);
         }
 
         /// <summary>
@@ -39,18 +42,22 @@ namespace White.Core
         }
 
         /// <summary>
-        /// The program's top-level windows; waits up to the busy timeout for the first one.
+        /// The program's top-level windows, each followed by the windows it owns (UI Automation
+        /// shows an owned dialog under its owner); waits up to the busy timeout for the first one.
         /// </summary>
         public List<Window> GetWindows()
         {
             var deadline = DateTime.Now.AddMilliseconds(CoreAppXmlConfiguration.Instance.BusyTimeout);
             var condition = new PropertyCondition(AutomationElement.ProcessIdProperty, Process.Id);
+            var owned = new PropertyCondition(AutomationElement.ControlTypeProperty, ControlType.Window);
             while (true)
             {
                 var found = AutomationElement.RootElement.FindAll(TreeScope.Children, condition);
                 if (found.Count > 0 || DateTime.Now > deadline || Process.HasExited)
                 {
-                    return found.Cast<AutomationElement>().Select(e => new Window(e)).ToList();
+                    return found.Cast<AutomationElement>()
+                        .SelectMany(e => new[] { e }.Concat(e.FindAll(TreeScope.Children, owned).Cast<AutomationElement>()))
+                        .Select(e => new Window(e)).ToList();
                 }
                 Thread.Sleep(200);
             }

@@ -1,7 +1,8 @@
 // Stand-in for White.Core's UI items (see Application.cs): windows, menus and plain items, found by
-// search criteria and driven through System.Windows.Automation patterns.
+// search criteria and driven through System.Windows.Automation patterns and Windows input.
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Automation;
 using White.Core.Configuration;
@@ -29,25 +30,24 @@ namespace White.Core.UIItems
         }
 
         /// <summary>
-        /// Invokes the item; an item that only expands (a menu with entries) is expanded, any other
-        /// is focused.
+        /// Moves the mouse to the item's clickable point and presses the left button there.
         /// </summary>
         public virtual void Click()
         {
-            object pattern;
-            if (Element.TryGetCurrentPattern(ExpandCollapsePattern.Pattern, out pattern))
-            {
-                ((ExpandCollapsePattern)pattern).Expand();
-            }
-            else if (Element.TryGetCurrentPattern(InvokePattern.Pattern, out pattern))
-            {
-                ((InvokePattern)pattern).Invoke();
-            }
-            else
-            {
-                Element.SetFocus();
-            }
+            var point = Element.GetClickablePoint();
+            SetCursorPos((int)point.X, (int)point.Y);
+            mouse_event(MouseEventLeftDown, 0, 0, 0, UIntPtr.Zero);
+            mouse_event(MouseEventLeftUp, 0, 0, 0, UIntPtr.Zero);
         }
+
+        private const uint MouseEventLeftDown = 0x0002;
+        private const uint MouseEventLeftUp = 0x0004;
+
+        [DllImport("user32.dll")]
+        private static extern bool SetCursorPos(int x, int y);
+
+        [DllImport("user32.dll")]
+        private static extern void mouse_event(uint flags, int dx, int dy, uint data, UIntPtr extraInfo);
 
         /// <summary>
         /// Sets the item's text, or types it where the item has no settable value.

@@ -1,35 +1,39 @@
-using System;
-using System.IO;
+using Microsoft.Win32;
 using ToolWrapper;
 using Xunit;
 
 namespace Tests.ToolWrapper
 {
+    /// <summary>
+    /// UACHelper through the real helper program, which changes Mono's registry here.
+    /// </summary>
     public class UACHelperTests
     {
         [Fact]
-        public void TheHelperReceivesTheCommandAndQuotedParametersAndANonZeroExitGivesFalse()
+        public void TheHelperRegistersAndUnregistersAnEntryWithItsParametersUnchangedAndRefusesALicense()
         {
-            // A stand-in for the elevated helper program: it writes its arguments one a line and
-            // exits with the code in UAC_EXIT.
-            var helper = Path.Combine(TestEnvironment.BinFolder, "UACHelperProcess.exe");
-            File.WriteAllText(helper, "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$0.args\"\nexit ${UAC_EXIT:-0}\n");
-            TestEnvironment.Run("chmod", "+x " + helper);
+            const string extension = ".testuachelper";
             try
             {
-                Environment.SetEnvironmentVariable("UAC_EXIT", "0");
-                Assert.True(UACHelper.RegisterContextMenuEntry("decompile", ".apk", "Decompile \"apk\"", @"C:\tools\tool.exe ""%1""", @"C:\icons\"));
-                Assert.Equal(new[] { "RegisterContextMenuEntry", "decompile", ".apk", "Decompile \"apk\"", @"C:\tools\tool.exe ""%1""", @"C:\icons\" },
-                    File.ReadAllLines(helper + ".args"));
+                Assert.True(UACHelper.RegisterContextMenuEntry("decompile", extension, "Decompile \"apk\"", @"C:\tools\tool.exe ""%1""", @"C:\icons\"));
+                using (var entry = Registry.ClassesRoot.OpenSubKey(extension + @"\shell\decompile"))
+                {
+                    Assert.Equal("Decompile \"apk\"", entry.GetValue(null));
+                    Assert.Equal(@"C:\icons\", entry.GetValue("Icon"));
+                    using (var command = entry.OpenSubKey("command"))
+                    {
+                        Assert.Equal(@"C:\tools\tool.exe ""%1""", command.GetValue(null));
+                    }
+                }
 
-                Environment.SetEnvironmentVariable("UAC_EXIT", "5");
-                Assert.False(UACHelper.UnregisterContextMenuEntry("decompile", ".apk"));
-                Assert.Equal(new[] { "UnregisterContextMenuEntry", "decompile", ".apk" }, File.ReadAllLines(helper + ".args"));
+                Assert.True(UACHelper.UnregisterContextMenuEntry("decompile", extension));
+                Assert.Null(Registry.ClassesRoot.OpenSubKey(extension + @"\shell\decompile"));
+
+                Assert.False(UACHelper.RegisterLicense(TestEnvironment.DataFile("hello.apk")));
             }
             finally
             {
-                Environment.SetEnvironmentVariable("UAC_EXIT", null);
-                File.Delete(helper);
+                Registry.ClassesRoot.DeleteSubKeyTree(extension, false);
             }
         }
     }
