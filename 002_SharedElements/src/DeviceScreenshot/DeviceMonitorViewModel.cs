@@ -37,7 +37,7 @@ namespace SharedElements.DeviceScreenshot
 
         private Device _SelectedDevice;
         /// <summary>
-        /// Gets or sets the selected device.
+        /// Gets the selected device.
         /// </summary>
         /// <value>
         /// The selected device.

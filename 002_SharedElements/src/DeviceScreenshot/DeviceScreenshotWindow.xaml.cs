@@ -36,7 +36,7 @@ namespace SharedElements.DeviceScreenshot
 
         private ScreenshotViewModel _SelectedScreenshot;
         /// <summary>
-        /// Gets or sets the selected screenshot.
+        /// Gets the selected screenshot.
         /// </summary>
         /// <value>
         /// The selected screenshot.
