@@ -434,8 +434,9 @@ namespace Utilities
 
                     foreach (var path in v)
                     {
-                        // A PATH entry with invalid path characters makes Combine throw, which
-                        // ends the whole search through the catch rather than skipping that entry.
+                        // A PATH entry with invalid path characters would make Combine throw, so
+                        // it is skipped.
+                        if (path.IndexOfAny(System.IO.Path.GetInvalidPathChars()) >= 0) continue;
                         string binary = System.IO.Path.Combine(path, binaryName);
 
                         // The first match in PATH order wins.
@@ -556,11 +557,13 @@ namespace Utilities
                 return String.Empty;
             }
 
-            var m = new System.Security.Cryptography.MD5CryptoServiceProvider();
-            byte[] bytes = m.ComputeHash(bytesToHash);
-            // BitConverter output is upper-case hex pairs joined by dashes, such as
-            // "9E-10-7D-..."; callers strip the dashes if they need plain hex.
-            return BitConverter.ToString(bytes);
+            using (var m = new System.Security.Cryptography.MD5CryptoServiceProvider())
+            {
+                byte[] bytes = m.ComputeHash(bytesToHash);
+                // BitConverter output is upper-case hex pairs joined by dashes, such as
+                // "9E-10-7D-..."; callers strip the dashes if they need plain hex.
+                return BitConverter.ToString(bytes);
+            }
         }
 
         /// <summary>

@@ -89,18 +89,17 @@ namespace Utilities
         /// <param name="t">The Thickness to use for the margins.</param>
         public MARGINS(Thickness t)
         {
-            // The field order of MARGINS is Left, Right, Top, Bottom in the native struct. The
-            // declaration below lists Bottom first, so the marshalled layout depends on that
-            // declared order.
+            // The field order of MARGINS is Left, Right, Top, Bottom in the native struct, and the
+            // sequential layout marshals the fields in the order declared below.
             Left = (int)t.Left;
             Right = (int)t.Right;
             Top = (int)t.Top;
             Bottom = (int)t.Bottom;
         }
 
-        public int Bottom;
         public int Left;
         public int Right;
         public int Top;
+        public int Bottom;
     }
 }

@@ -88,9 +88,8 @@ namespace Utilities
                 // Clone with a new pixel format re-encodes the pixels into 32-bit ARGB.
                 dstimg = srcimg.Clone(new Rectangle(0, 0, srcimg.Width, srcimg.Height), System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                 dstimg.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-                // GetBuffer returns the stream's whole internal buffer, which can be longer than
-                // the PNG written, so trailing zero bytes may follow the image data.
-                return ms.GetBuffer();
+                // ToArray copies only the bytes written, not the stream's whole internal buffer.
+                return ms.ToArray();
             }
             catch (Exception e)
             {

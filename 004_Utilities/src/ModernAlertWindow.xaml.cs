@@ -41,6 +41,11 @@ namespace Utilities
             // Setting up event handlers
             ParentWindow.LocationChanged += Parent_LocationChanged;
             ParentWindow.StateChanged += ParentWindow_StateChanged;
+            Closed += (sender, e) =>
+            {
+                ParentWindow.LocationChanged -= Parent_LocationChanged;
+                ParentWindow.StateChanged -= ParentWindow_StateChanged;
+            };
             // Setting up window chrome
             WindowChrome.SetWindowChrome(this, new WindowChrome()
             {
@@ -108,7 +113,7 @@ namespace Utilities
                     WindowState = WindowState.Minimized;
                     break;
                 default:
-                    if (ParentWindow.Width >= MinContentWidth && ParentWindow.Height >= MinContentHeight)
+                    if (ParentWindow.ActualWidth >= MinContentWidth && ParentWindow.ActualHeight >= MinContentHeight)
                     {
                         Top = ParentWindow.Top;
                         Left = ParentWindow.Left;
@@ -166,9 +171,9 @@ namespace Utilities
                     return MessageBoxResult.OK;
                 case MessageBoxButton.OKCancel:
                     // Buttons are listed cancel-first so Escape, which yields index 0, maps to
-                    // Cancel or No.
+                    // Cancel or No; closing without a button (-1) does too.
                     var result1 = ShowDialog(parent, text, title, "Cancel", "OK");
-                    return result1 == 0 ? MessageBoxResult.Cancel : MessageBoxResult.OK;
+                    return result1 == 1 ? MessageBoxResult.OK : MessageBoxResult.Cancel;
                 case MessageBoxButton.YesNoCancel:
                     var result2 = ShowDialog(parent, text, title, "Cancel", "No", "Yes");
                     switch (result2)
@@ -183,7 +188,7 @@ namespace Utilities
                     break;
                 case MessageBoxButton.YesNo:
                     var result3 = ShowDialog(parent, text, title, "No", "Yes");
-                    return result3 == 0 ? MessageBoxResult.No : MessageBoxResult.Yes;
+                    return result3 == 1 ? MessageBoxResult.Yes : MessageBoxResult.No;
 
             }
             // Reached for a YesNoCancel index other than 0, 1 or 2.
@@ -198,10 +203,10 @@ namespace Utilities
                 // the UI thread.
                 var active = GetActiveWindow();
                 // Null when none of this application's windows is active; the parent then falls
-                // back to the main window.
+                // back to the main window. Windows not shown yet have no handle and never match.
                 activeWindow =
                  Application.Current.Windows.OfType<Window>().SingleOrDefault(
-                     w => new WindowInteropHelper(w).Handle == active);
+                     w => active != IntPtr.Zero && new WindowInteropHelper(w).Handle == active);
             });
             return ShowDialog(activeWindow, text, title, buttons);
         }

@@ -23,6 +23,8 @@ namespace Utilities
             catch (Exception e)
             {
                 Logger.LogError("Error while loading RSA key! Exception: " + e.Message);
+                // No key is kept, so Encrypt and Decrypt fail instead of using a random key pair.
+                RSA = null;
             }
         }
 

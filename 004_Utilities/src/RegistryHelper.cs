@@ -29,11 +29,14 @@ namespace Utilities
                     Logger.LogDebug("Existing key redirect found: " + redirect);
                     // Null if the named class key does not exist, which leads to the false return
                     // below.
+                    workingKey.Close();
                     workingKey = Registry.ClassesRoot.OpenSubKey(redirect.ToString(), true);
                 }
             }
             else
             {
+                // Nothing to remove when the extension has no key.
+                if (deleteOnly) return true;
                 Logger.LogDebug("No existing extension keys found, creating new one");
                 //No existing keys
                 workingKey = Registry.ClassesRoot.CreateSubKey(extension);
@@ -50,13 +53,20 @@ namespace Utilities
                 Logger.LogError("Error while registering context menu, shellKey == null");
                 return false;
             }
-            if (shellKey.OpenSubKey(entryName) != null)
+            var oldEntryKey = shellKey.OpenSubKey(entryName);
+            if (oldEntryKey != null)
             {
+                oldEntryKey.Close();
                 // Removing the old entry first drops values that a previous registration left
                 // behind.
                 shellKey.DeleteSubKeyTree(entryName);
             }
-            if (deleteOnly) return true;
+            if (deleteOnly)
+            {
+                shellKey.Close();
+                workingKey.Close();
+                return true;
+            }
             var nameKey = shellKey.CreateSubKey(entryName);
             if (nameKey == null)
             {
@@ -74,6 +84,10 @@ namespace Utilities
                 return false;
             }
             commandKey.SetValue(null, cmdPath);
+            commandKey.Close();
+            nameKey.Close();
+            shellKey.Close();
+            workingKey.Close();
             return true;
         }
     }

@@ -24,7 +24,8 @@ namespace Utilities
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             // The snapshot lets handlers subscribe or unsubscribe while being notified.
-            var handlers = this.collectionChangedHandlers.ToArray();
+            KeyValuePair<NotifyCollectionChangedEventHandler, CollectionChangedWrapperEventData>[] handlers;
+            lock (this.collectionChangedHandlers) handlers = this.collectionChangedHandlers.ToArray();
 
             if (handlers.Length > 0)
             {
@@ -52,10 +53,11 @@ namespace Utilities
             {
                 var dispatcher = Dispatcher.FromThread(Thread.CurrentThread);
                 // Adding the same handler twice throws, since dictionary keys must be unique.
-                this.collectionChangedHandlers.Add(value, new CollectionChangedWrapperEventData(dispatcher, args => value.Invoke(this, args)));
+                lock (this.collectionChangedHandlers)
+                    this.collectionChangedHandlers.Add(value, new CollectionChangedWrapperEventData(dispatcher, args => value.Invoke(this, args)));
             }
 
-            remove { this.collectionChangedHandlers.Remove(value); }
+            remove { lock (this.collectionChangedHandlers) this.collectionChangedHandlers.Remove(value); }
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Utilities
     {
         /// <summary>
         /// Entries are removed both by callers and by the timer's thread-pool thread when a timeout
-        /// fires.
+        /// fires, so every access locks the dictionary.
         /// </summary>
         private static readonly Dictionary<string, TimeOut> TimeOuts;
         static TimeoutHelper()
@@ -18,34 +18,44 @@ namespace Utilities
         }
         public static string RegisterTimeOut(int milliseconds, Action action)
         {
-            var to = new TimeOut(milliseconds, action);
-            TimeOuts.Add(to.ID, to);
-            return to.ID;
+            lock (TimeOuts)
+            {
+                // A timer that fires before the entry is added waits here, so it finds the entry.
+                var to = new TimeOut(milliseconds, action);
+                if (milliseconds > 0) TimeOuts.Add(to.ID, to);
+                return to.ID;
+            }
         }
 
         public static void ResetTimeOut(string id)
         {
             if (string.IsNullOrEmpty(id)) return;
-            if (!TimeOuts.ContainsKey(id))
+            lock (TimeOuts)
             {
-                Logger.LogFatalError("Can't find timeout! ID: " + id);
-                return;
+                if (!TimeOuts.ContainsKey(id))
+                {
+                    Logger.LogFatalError("Can't find timeout! ID: " + id);
+                    return;
+                }
+                var to = TimeOuts[id];
+                to.ResetTimer();
             }
-            var to = TimeOuts[id];
-            to.ResetTimer();
         }
 
         public static void DeleteTimeOut(string id)
         {
             // A null id throws ArgumentNullException from ContainsKey.
-            if (!TimeOuts.ContainsKey(id))
+            lock (TimeOuts)
             {
-                Logger.LogFatalError("Can't find timeout! ID: " + id);
-                return;
+                if (!TimeOuts.ContainsKey(id))
+                {
+                    Logger.LogFatalError("Can't find timeout! ID: " + id);
+                    return;
+                }
+                var to = TimeOuts[id];
+                to.Delete();
+                TimeOuts.Remove(id);
             }
-            var to = TimeOuts[id];
-            to.Delete();
-            TimeOuts.Remove(id);
         }
     }
 
@@ -58,8 +68,8 @@ namespace Utilities
 
         public TimeOut(int milliseconds, Action action)
         {
-            // A zero or negative delay runs the action synchronously, before RegisterTimeOut
-            // stores the entry. No timer is created, so resets do nothing.
+            // A zero or negative delay runs the action synchronously, and RegisterTimeOut does not
+            // store the entry. No timer is created, so there is nothing to reset.
             if (milliseconds < 0) milliseconds = 0;
             ID = Guid.NewGuid().ToString();
             Action = action;

@@ -24,6 +24,9 @@ namespace Tests.Utilities
 
             RSAHelper.Initialize(publicXml);
             Assert.Throws<InvalidOperationException>(() => RSAHelper.Decrypt(encrypted));
+
+            RSAHelper.Initialize("<RSAKeyValue>broken");
+            Assert.ThrowsAny<Exception>(() => RSAHelper.Encrypt("license text"));
         }
     }
 }
