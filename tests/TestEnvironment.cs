@@ -44,7 +44,7 @@ namespace Tests
             var apkTool = Directory.CreateDirectory(Path.Combine(External, "ApkTool")).FullName;
             WriteLauncherJar(Path.Combine(apkTool, "apktool_2.7.0.jar"), "brut.apktool.Main", Directory.GetFiles("/usr/share/apktool", "*.jar"));
             File.Copy(Path.Combine(apkTool, "apktool_2.7.0.jar"), Path.Combine(apkTool, "apktool_custom.jar"), true);
-            File.WriteAllText(Path.Combine(apkTool, "apktool_custom.version"), "9.9.9");
+            File.WriteAllText(Path.Combine(apkTool, "apktool_custom.version"), "10.0.0");
 
             var smali = Directory.CreateDirectory(Path.Combine(External, "Smali")).FullName;
             File.Copy("/usr/share/java/baksmali.jar", Path.Combine(smali, "baksmali.jar"), true);

@@ -95,13 +95,13 @@ namespace ToolWrapper
             {
                 "su",
                 "find /data/app /system/app /system/framework -type f \\( -iname \"*.apk\" -o -iname \"*.jar\" \\)"
-            });
+            }) ?? new List<string>();
 
             var userApps = new List<string>();
             var systemApps = new List<string>();
             var frameworkApps = new List<string>();
 
-            // Shell returns null when adb.exe is missing, so this loop throws in that case. Lines
+            // Shell returns null when adb.exe is missing, which leaves all three lists empty. Lines
             // from stderr, such as su or find errors, are in the output too but match no prefix.
             foreach (string path in output)
             {
@@ -141,7 +141,8 @@ namespace ToolWrapper
         {
             Logger.LogDebug("Getting boot security status", ADBLogTag);
 
-            var processOutput = Shell("getprop ro.secure");
+            // A missing adb.exe gives no output, which counts as unreadable below.
+            var processOutput = Shell("getprop ro.secure") ?? new List<string>();
 
             foreach (var line in processOutput)
             {
@@ -194,10 +195,13 @@ namespace ToolWrapper
 
             Logger.LogDebug("Starting Adb...", ADBLogTag);
 
-            Process.Start(new ProcessStartInfo(PathSettings.Instance.ADB, "start-server")
+            using (var server = Process.Start(new ProcessStartInfo(PathSettings.Instance.ADB, "start-server")
             {
                 CreateNoWindow = true, WindowStyle = ProcessWindowStyle.Hidden
-            }).WaitForExit();
+            }))
+            {
+                server.WaitForExit();
+            }
 
 
             // Appending the space writes back into the shared setting, so it happens once and
@@ -228,14 +232,14 @@ namespace ToolWrapper
                 StartInfo = startInfo
             };
 
-            // Both handlers run on thread pool threads and add to the same List, which is not
-            // synchronized. Blank and whitespace-only lines are dropped.
+            // Both handlers run on thread pool threads and add to the same List, so they lock it.
+            // Blank and whitespace-only lines are dropped.
             process.ErrorDataReceived +=
                 delegate(object sender, DataReceivedEventArgs e)
                 {
                     if (e.Data != null && e.Data.Trim().Length > 0)
                     {
-                        output.Add(e.Data);
+                        lock (output) output.Add(e.Data);
                     }
                 };
 
@@ -244,7 +248,7 @@ namespace ToolWrapper
                 {
                     if (e.Data != null && e.Data.Trim().Length > 0)
                     {
-                        output.Add(e.Data);
+                        lock (output) output.Add(e.Data);
                     }
                 };
 
@@ -292,6 +296,7 @@ namespace ToolWrapper
                 }
             }
 
+            process.Dispose();
             return output;
         }
 
@@ -326,11 +331,14 @@ namespace ToolWrapper
 
             Logger.LogDebug("Starting Adb...", ADBLogTag);
 
-            Process.Start(new ProcessStartInfo(PathSettings.Instance.ADB, "start-server")
+            using (var server = Process.Start(new ProcessStartInfo(PathSettings.Instance.ADB, "start-server")
             {
                 CreateNoWindow = true,
                 WindowStyle = ProcessWindowStyle.Hidden
-            }).WaitForExit();
+            }))
+            {
+                server.WaitForExit();
+            }
 
 
             if (!ExternalSettings.Instance.AdditionalADBCommands.EndsWith(" "))
@@ -353,7 +361,7 @@ namespace ToolWrapper
             };
 
             // A one-element array lets both handlers append to one string; the handlers may run on
-            // different threads without locking.
+            // different threads, so they lock it.
             string[] output = new[] {""};
 
             var process = new Process
@@ -366,13 +374,13 @@ namespace ToolWrapper
                 {
                     // e.Data is null at end of stream, which appends a bare CRLF that the split
                     // later removes.
-                    output[0] += e.Data + "\r\n";                    
+                    lock (output) output[0] += e.Data + "\r\n";
                 };
 
             process.OutputDataReceived +=
                 delegate(object sender, DataReceivedEventArgs e)
                 {
-                    output[0] += e.Data + "\r\n";    
+                    lock (output) output[0] += e.Data + "\r\n";
                 };
 
             process.Start();
@@ -390,6 +398,7 @@ namespace ToolWrapper
             }
 
             exitcode = process.ExitCode;
+            process.Dispose();
 
             return output[0].Split(new[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries).ToList();
         }

@@ -42,7 +42,7 @@ namespace ToolWrapper
             try
             {
                 // No exit code is checked; only a failure to start is reported.
-                Process.Start(processStartInfo);
+                Process.Start(processStartInfo).Dispose();
             }
             catch (Exception e)
             {

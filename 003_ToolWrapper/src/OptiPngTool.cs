@@ -95,16 +95,16 @@ namespace ToolWrapper
                     };
 
                     // The array lets both handlers append to one shared string; the two handlers
-                    // can run on different threads.
+                    // can run on different threads, so they lock it.
                     string[] output = new string[] { "" };
                     var pngProcess = new Process { StartInfo = pngStartInfo };
                     pngProcess.ErrorDataReceived += (s, e) =>
                         {
-                            output[0] += e.Data + "\r\n";
+                            lock (output) output[0] += e.Data + "\r\n";
                         };
                     pngProcess.OutputDataReceived += (s, e) =>
                         {
-                            output[0] += e.Data + "\r\n";
+                            lock (output) output[0] += e.Data + "\r\n";
                         };
                     pngProcess.Start();
                     pngProcess.BeginErrorReadLine();
@@ -113,8 +113,10 @@ namespace ToolWrapper
                     // The output is only inspected after exit, and only on failure; a zero exit
                     // code discards it.
                     pngProcess.WaitForExit();
+                    var exitCode = pngProcess.ExitCode;
+                    pngProcess.Dispose();
 
-                    if (pngProcess.ExitCode != 0)
+                    if (exitCode != 0)
                     {
                         var splitOutput = output[0].Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
                         foreach (var outputLine in splitOutput)
@@ -122,7 +124,7 @@ namespace ToolWrapper
                             Logger.LogDebug("OptiPng: " + outputLine);
                         }
                         Logger.LogDebug("OptiPng failed, see log for further information.");
-                        Logger.LogDebug("Exitcode: " + pngProcess.ExitCode);
+                        Logger.LogDebug("Exitcode: " + exitCode);
                         // The first failing batch stops the run, so earlier batches stay optimized
                         // and later ones are left untouched.
                         return false;

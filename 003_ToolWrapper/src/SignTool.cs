@@ -61,6 +61,7 @@ namespace ToolWrapper
             catch (Exception e)
             {
                 Logger.LogError("Error while copying binary to temp location: " + e.Message);
+                Directory.Delete(tmpTmpFolderPath, true);
                 return false;
             }
 
@@ -84,15 +85,15 @@ namespace ToolWrapper
             };
 
             var p = new Process { StartInfo = psi };
-            // Both handlers add to one List from different threads.
+            // Both handlers add to one List from different threads, so they lock it.
             var output = new List<string>();
             p.ErrorDataReceived += (s, e) =>
                 {
-                    output.Add(e.Data);
+                    lock (output) output.Add(e.Data);
                 };
             p.OutputDataReceived += (s, e) =>
                 {
-                    output.Add(e.Data);
+                    lock (output) output.Add(e.Data);
                 };
             p.Start();
             p.BeginErrorReadLine();
@@ -101,16 +102,19 @@ namespace ToolWrapper
             // Output lines are null once a stream closes; the filter below drops these and blank
             // lines.
             p.WaitForExit();
+            var exitCode = p.ExitCode;
+            p.Dispose();
 
             foreach (var outputString in output.Where(s => !String.IsNullOrEmpty(s)))
             {
                 Logger.LogDebug("SignTool: " + outputString);
             }
 
-            if (p.ExitCode != 0)
+            if (exitCode != 0)
             {
                 Logger.Log("SignTool failed, see log for further information.");
-                Logger.LogDebug("Exitcode: " + p.ExitCode);
+                Logger.LogDebug("Exitcode: " + exitCode);
+                Directory.Delete(tmpTmpFolderPath, true);
                 return false;
             }
 
@@ -128,7 +132,7 @@ namespace ToolWrapper
                 try
                 {
                     // For example, app.apk becomes app_signed.apk in the same folder.
-                    var alternatePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(binaryPath), Path.ChangeExtension(Path.GetFileNameWithoutExtension(binaryPath) + "_signed", Path.GetExtension(binaryPath)));
+                    var alternatePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(binaryPath), Path.GetFileNameWithoutExtension(binaryPath) + "_signed" + Path.GetExtension(binaryPath));
                     // This copy has no overwrite, so an existing _signed file makes it fail and
                     // the method return false.
                     File.Copy(tmpSignedBinaryPath, alternatePath);
@@ -137,6 +141,7 @@ namespace ToolWrapper
                 catch(Exception e2)
                 {
                     Logger.LogError("Error while copying signed binary to alternate location! Exception: " + e2.Message);
+                    Directory.Delete(tmpTmpFolderPath, true);
                     return false;
                 }
             }
@@ -144,6 +149,7 @@ namespace ToolWrapper
             // True is also returned when only the alternate copy was written, which leaves the
             // original unsigned.
             Logger.LogDebug("Successfully signed file.");
+            Directory.Delete(tmpTmpFolderPath, true);
             return true;
         }
     }

@@ -70,6 +70,7 @@ namespace ToolWrapper
                 var p = Process.Start(startInfo);
                 p.WaitForExit();
                 int exitCode = p.ExitCode;
+                p.Dispose();
                 if (exitCode != 0)
                 {
                     Logger.LogError("UAC helper failed with exitcode: " + exitCode);

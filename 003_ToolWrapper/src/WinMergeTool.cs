@@ -52,7 +52,7 @@ namespace ToolWrapper
 
             try
             {
-                Process.Start(startInfo);
+                Process.Start(startInfo)?.Dispose();
             }
             catch (Exception ex)
             {

@@ -40,10 +40,10 @@ namespace ToolWrapper {
 				}
 
 				Directory.CreateDirectory(zipTargetPath);
-				var archive = new Ionic.Zip.ZipFile(zipPath);
-				// The Throw action makes ExtractAll fail rather than overwrite an existing file.
-				archive.ExtractAll(zipTargetPath, Ionic.Zip.ExtractExistingFileAction.Throw);
-				archive.Dispose();
+				using (var archive = new Ionic.Zip.ZipFile(zipPath)) {
+					// The Throw action makes ExtractAll fail rather than overwrite an existing file.
+					archive.ExtractAll(zipTargetPath, Ionic.Zip.ExtractExistingFileAction.Throw);
+				}
 			} catch (Exception ex) {
 				Logger.LogError($"Error while unzipping {zipPath}: {ex.Message}");
 				return false;
@@ -80,9 +80,9 @@ namespace ToolWrapper {
 				}
 
 				Directory.CreateDirectory(zipTargetPath);
-				var archive = new Ionic.Zip.ZipFile(apkPath);
-				archive.ExtractAll(zipTargetPath, Ionic.Zip.ExtractExistingFileAction.Throw);
-				archive.Dispose();
+				using (var archive = new Ionic.Zip.ZipFile(apkPath)) {
+					archive.ExtractAll(zipTargetPath, Ionic.Zip.ExtractExistingFileAction.Throw);
+				}
 				return true;
 			} catch (Exception ex) {
 				Logger.LogError($"Error while unzipping apk: {ex.Message}");
@@ -97,12 +97,12 @@ namespace ToolWrapper {
 			try {
 				Logger.LogDebug("Rezipping apk...");
 				// CompressionLevel None stores every entry uncompressed.
-				var compressor = new Ionic.Zip.ZipFile {
+				using (var compressor = new Ionic.Zip.ZipFile {
 					CompressionLevel = Ionic.Zlib.CompressionLevel.None
-				};
-
-				compressor.AddDirectory(workingDir);
-				compressor.Save(apkTargetPath);
+				}) {
+					compressor.AddDirectory(workingDir);
+					compressor.Save(apkTargetPath);
+				}
 				return true;
 			} catch (Exception ex) {
 				Logger.LogError($"Error while zipping apk: {ex.Message}");

@@ -72,9 +72,8 @@ namespace ToolWrapper
                 {
                     Logger.LogError("Zipaligning failed, restoring backup...");
                     Logger.LogDebug("Exitcode: " + process.ExitCode);
-                    // File.Copy does not overwrite, so this throws into the catch if zipalign left
-                    // a partial output file.
-                    File.Copy(backupFilePath, apkPath);
+                    // Overwrites a partial output file that zipalign may have left.
+                    File.Copy(backupFilePath, apkPath, true);
                     File.Delete(backupFilePath);
                     return false;
                 }

@@ -1,4 +1,5 @@
 using System.IO;
+using AppSettings;
 using ToolWrapper;
 using Xunit;
 
@@ -82,6 +83,19 @@ namespace Tests.ToolWrapper
             Assert.False(ADBTool.IsBootInsecure());
 
             File.WriteAllText(prop, "ro.debuggable=1\n");
+            Assert.True(ADBTool.IsBootInsecure());
+        }
+
+        [Fact]
+        public void AMissingAdbGivesNoAppsAndAnInsecureBoot()
+        {
+            PathSettings.Instance.ADB = Path.Combine(Device, "missing-adb.exe");
+
+            var apps = ADBTool.ListAppsOnDevice();
+
+            Assert.Empty(apps.UserApps);
+            Assert.Empty(apps.SystemApps);
+            Assert.Empty(apps.FrameworkApps);
             Assert.True(ADBTool.IsBootInsecure());
         }
     }

@@ -7,7 +7,7 @@ namespace Tests.ToolWrapper
 {
     /// <summary>
     /// ApkTool with Debian's apktool: External\ApkTool holds apktool_2.7.0.jar, whose version is
-    /// read from its output, and apktool_custom.jar beside apktool_custom.version ("9.9.9").
+    /// read from its output, and apktool_custom.jar beside apktool_custom.version ("10.0.0").
     /// </summary>
     public class ApkToolTests
     {
@@ -19,7 +19,7 @@ namespace Tests.ToolWrapper
         [Fact]
         public void AJarBesideAVersionFileIsFoundAndChosenAndOthersAreAskedForTheirVersion()
         {
-            Assert.True(ApkTool.HasApkToolVersion("9.9.9"));
+            Assert.True(ApkTool.HasApkToolVersion("10.0.0"));
             Assert.True(ApkTool.HasApkToolVersion("2.7.0"));
             Assert.Equal("apktool_custom.jar", Path.GetFileName(ApkTool.GetNewestApkTool()));
             Assert.Equal("apktool_2.7.0.jar", Path.GetFileName(ApkTool.GetApkToolPath("2.7.0")));
@@ -81,6 +81,10 @@ namespace Tests.ToolWrapper
             Assert.False(result.Succeeded);
             Assert.NotEmpty(result.Messages);
             Assert.False(ApkTool.CompileApk(broken, Path.Combine(broken, "out.apk"), true, "0.1", false, "").Succeeded);
+
+            // A java path that names a file which cannot be started.
+            global::AppSettings.PathSettings.Instance.Java = TestEnvironment.DataFile("hello.apk");
+            Assert.False(ApkTool.DecompileApk(TestEnvironment.DataFile("hello.apk"), Path.Combine(broken, "out"), false, null, null, true, "").Succeeded);
         }
     }
 }

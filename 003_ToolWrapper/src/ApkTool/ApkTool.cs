@@ -25,6 +25,8 @@ namespace ToolWrapper.ApkTool
 
         private static string ApkToolFolder;
 
+        private static FileSystemWatcher Watcher;
+
         #endregion
 
         #region Constructor
@@ -127,9 +129,9 @@ namespace ToolWrapper.ApkTool
                 models.Add(model);
             }
             ApkToolModels.Clear();
-            // Versions are ordered newest first by comparing the Version strings, not numerically.
+            // Versions are ordered newest first, number by number, so 2.10 comes before 2.9.
             // GetNewestApkTool orders the same way, so both pick the same first entry.
-            models = models.OrderByDescending(a => a.Version).ToList();
+            models = models.OrderByDescending(a => VersionOrderKey(a.Version), StringComparer.Ordinal).ToList();
             foreach (ApkToolModel apkToolModel in models)
             {
                 ApkToolModels.Add(apkToolModel);
@@ -142,8 +144,9 @@ namespace ToolWrapper.ApkTool
 
             // Any create, change or delete of a jar in the tool folder triggers a full reload of
             // the models. The events arrive on a worker thread, so the collections here must
-            // tolerate updates from outside the UI thread.
-            var watcher = new FileSystemWatcher(ApkToolFolder, "*.jar");
+            // tolerate updates from outside the UI thread. One watcher serves every reload.
+            if (Watcher != null) return;
+            var watcher = Watcher = new FileSystemWatcher(ApkToolFolder, "*.jar");
             {
                 watcher.Changed += watcher_Changed;
                 watcher.Created += watcher_Changed;
@@ -277,13 +280,13 @@ namespace ToolWrapper.ApkTool
                                 };
 
             // The buffer is a one-element array so both handler lambdas can append to the same
-            // string. Lines from stderr and stdout land in it in the order the events fire,
-            // interleaved.
+            // string; they run on different threads, so they lock it. Lines from stderr and stdout
+            // land in it in the order the events fire, interleaved.
             string[] output = {""};
             var process = new Process { StartInfo = startInfo };
 
-            process.ErrorDataReceived  += (s, e) => output[0] += e.Data + "\r\n";
-            process.OutputDataReceived += (s, e) => output[0] += e.Data + "\r\n";
+            process.ErrorDataReceived  += (s, e) => { lock (output) output[0] += e.Data + "\r\n"; };
+            process.OutputDataReceived += (s, e) => { lock (output) output[0] += e.Data + "\r\n"; };
 
             try
             {
@@ -292,6 +295,7 @@ namespace ToolWrapper.ApkTool
             catch (Exception)
             {
                 Logger.LogError("Can't execute java. Do you have the java path in your PATH variable?");
+                return new ApkToolResult(false, "Can't execute java!", null);
             }
 
             process.BeginErrorReadLine();
@@ -375,8 +379,8 @@ namespace ToolWrapper.ApkTool
             string[] output = {""};
             var process = new Process { StartInfo = startInfo };
 
-            process.ErrorDataReceived  += (s, e) => output[0] += e.Data + "\r\n";
-            process.OutputDataReceived += (s, e) => output[0] += e.Data + "\r\n";
+            process.ErrorDataReceived  += (s, e) => { lock (output) output[0] += e.Data + "\r\n"; };
+            process.OutputDataReceived += (s, e) => { lock (output) output[0] += e.Data + "\r\n"; };
 
             process.Start();
             process.BeginErrorReadLine();
@@ -437,8 +441,8 @@ namespace ToolWrapper.ApkTool
             string[] output = {""};
             var process = new Process { StartInfo = startInfo };
 
-            process.ErrorDataReceived += (s, e) => output[0] += e.Data + "\r\n";
-            process.OutputDataReceived += (s, e) => output[0] += e.Data + "\r\n";
+            process.ErrorDataReceived += (s, e) => { lock (output) output[0] += e.Data + "\r\n"; };
+            process.OutputDataReceived += (s, e) => { lock (output) output[0] += e.Data + "\r\n"; };
 
             process.Start();
             process.BeginErrorReadLine();
@@ -527,8 +531,8 @@ namespace ToolWrapper.ApkTool
             string[] output = {""};
             var process = new Process { StartInfo = startInfo };
 
-            process.ErrorDataReceived  += (s, e) => output[0] += e.Data + "\r\n";
-            process.OutputDataReceived += (s, e) => output[0] += e.Data + "\r\n";
+            process.ErrorDataReceived  += (s, e) => { lock (output) output[0] += e.Data + "\r\n"; };
+            process.OutputDataReceived += (s, e) => { lock (output) output[0] += e.Data + "\r\n"; };
 
             try
             {
@@ -537,6 +541,7 @@ namespace ToolWrapper.ApkTool
             catch (Exception)
             {
                 Logger.LogError("Can't execute java. Do you have the java path in your PATH variable?");
+                return null;
             }
 
             process.BeginErrorReadLine();
@@ -558,7 +563,7 @@ namespace ToolWrapper.ApkTool
         /// <returns>The newest apktool jar file</returns>
         public static string GetNewestApkTool()
         {
-            var orderedTools = ApkToolModels.OrderByDescending(a => a.Version);
+            var orderedTools = ApkToolModels.OrderByDescending(a => VersionOrderKey(a.Version), StringComparer.Ordinal);
             var tool = orderedTools.FirstOrDefault();
             if (tool == null)
             {
@@ -566,6 +571,15 @@ namespace ToolWrapper.ApkTool
                 return "";
             }
             return tool.Path;
+        }
+
+        /// <summary>
+        /// Sort key for a version string: every number is padded to ten digits, so the key of
+        /// "2.10" sorts after the key of "2.9".
+        /// </summary>
+        private static string VersionOrderKey(string version)
+        {
+            return Regex.Replace(version, @"\d+", m => m.Value.PadLeft(10, '0'));
         }
 
         //Only need to match at the beginning of the line, but just to be sure

@@ -69,9 +69,9 @@ namespace ToolWrapper.JavaSource
                 StartInfo = startInfo
             };
             // Standard error and standard output are merged into one buffer, so their lines may
-            // interleave.
-            process.ErrorDataReceived += (s, e) => output[0] += e.Data + "\r\n";
-            process.OutputDataReceived += (s, e) => output[0] += e.Data + "\r\n";
+            // interleave; the handlers run on different threads, so they lock it.
+            process.ErrorDataReceived += (s, e) => { lock (output) output[0] += e.Data + "\r\n"; };
+            process.OutputDataReceived += (s, e) => { lock (output) output[0] += e.Data + "\r\n"; };
             try
             {
                 process.Start();
@@ -79,6 +79,7 @@ namespace ToolWrapper.JavaSource
             catch (Exception)
             {
                 Logger.LogWarning("Can't execute java. Do you have the java path in your PATH variable?");
+                process.Dispose();
                 return false;
             }
             // Both streams are read asynchronously, so a tool that writes a lot cannot block on a
@@ -91,9 +92,11 @@ namespace ToolWrapper.JavaSource
             if (!process.HasExited)
             {
                 Logger.LogWarning("Aborting dex2jar due to time limits...");
-                // Kill does not wait for the process to end, and ExitCode below is read afterward.
                 process.Kill();
             }
+            // Kill does not wait for the process to end, and a timed wait does not wait for the
+            // output handlers, so this waits for both before ExitCode and the output are read.
+            process.WaitForExit();
 
             var x = output[0];
             // Empty lines, including the ones from the null Data of the final stream events, are
@@ -106,8 +109,10 @@ namespace ToolWrapper.JavaSource
             {
                 Logger.LogWarning("Dex2Jar failed, see log for further information.");
                 Logger.LogDebug("Exitcode: " + process.ExitCode);
+                process.Dispose();
                 return false;
             }
+            process.Dispose();
             return true;
         }
 

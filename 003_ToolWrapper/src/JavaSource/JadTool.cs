@@ -57,11 +57,12 @@ namespace ToolWrapper.JavaSource
             };
 
             string Output = "";
+            object OutputLock = new object();
             Process JadProcess = new Process { StartInfo = startInfo };
             // At end of stream, Data is null and appends only a line break. The split below drops
-            // those empty lines.
-            JadProcess.ErrorDataReceived += (s, e) => Output += e.Data + "\r\n";
-            JadProcess.OutputDataReceived += (s, e) => Output += e.Data + "\r\n";
+            // those empty lines. The handlers run on different threads, so they lock the output.
+            JadProcess.ErrorDataReceived += (s, e) => { lock (OutputLock) Output += e.Data + "\r\n"; };
+            JadProcess.OutputDataReceived += (s, e) => { lock (OutputLock) Output += e.Data + "\r\n"; };
 
             try
             {
@@ -84,6 +85,8 @@ namespace ToolWrapper.JavaSource
                 Logger.LogWarning("Aborting jad due to time limits...");
                 JadProcess.Kill();
             }
+            // Kill does not wait for the end, so this waits before ExitCode is read below.
+            JadProcess.WaitForExit();
 
             foreach (string Line in Output.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
             {
