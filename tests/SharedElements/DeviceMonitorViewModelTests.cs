@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using AndroidDebugBridge;
+using AppSettings;
 using SharedElements.DeviceScreenshot;
 using Xunit;
 
@@ -63,6 +64,26 @@ namespace Tests.SharedElements
             }
             Assert.False(viewModel.SelectedDevice.IsOffline);
             Assert.NotNull(await viewModel.TakeScreenshotAsync());
+        }
+
+        [Fact]
+        public async Task AFailedCaptureAllowsTheNextOne()
+        {
+            var devices = TestEnvironment.NewDevices("HT4A1");
+            var screen = TestEnvironment.Png(4, 4);
+            File.WriteAllBytes(Path.Combine(devices, "HT4A1", "screen.png"), screen);
+            var viewModel = new DeviceMonitorViewModel();
+            // The monitor's thread ends at its next look at the devices, before adb is broken.
+            DeviceMonitor.StopMonitoring();
+            await Task.Delay(1500);
+
+            var adb = PathSettings.Instance.ADB;
+            PathSettings.Instance.ADB = TestEnvironment.DataFile("hello.apk");
+            await Assert.ThrowsAnyAsync<Exception>(() => viewModel.TakeScreenshotAsync());
+            PathSettings.Instance.ADB = adb;
+
+            Assert.True(viewModel.CanTakeScreenshot);
+            Assert.Equal(screen, await viewModel.TakeScreenshotAsync());
         }
 
         [Fact]

@@ -45,6 +45,7 @@ namespace Tests.SharedElements
             viewModel.LogcatChanged += () => changes++;
 
             viewModel.StartListener();
+            var adbId = ((Process)typeof(LogcatViewModel).GetField("LogcatProcess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewModel)).Id;
             try
             {
                 Assert.True(viewModel.IsRunning);
@@ -73,9 +74,8 @@ namespace Tests.SharedElements
                 viewModel.StopListener();
             }
 
-            var adb = (Process)typeof(LogcatViewModel).GetField("LogcatProcess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewModel);
             Assert.False(viewModel.IsRunning);
-            Assert.True(adb.WaitForExit(5000));
+            WaitFor(() => Process.GetProcesses().All(p => p.Id != adbId));
             Assert.Equal("Ready!", viewModel.ProgressMessage);
         }
 

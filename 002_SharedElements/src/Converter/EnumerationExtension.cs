@@ -34,7 +34,8 @@ namespace SharedElements.Converter
           return;
         }
 
-        // A nullable enum type passes this check through its underlying enum type.
+        // A nullable enum type passes this check through its underlying enum type, which is the
+        // type kept.
         var enumType = Nullable.GetUnderlyingType(value) ?? value;
 
         if (enumType.IsEnum == false)
@@ -42,7 +43,7 @@ namespace SharedElements.Converter
           throw new ArgumentException("Type must be an Enum.");
         }
 
-        _enumType = value;
+        _enumType = enumType;
       }
     }
 

@@ -412,7 +412,7 @@ namespace SharedElements.Deodexer
     /// <summary>
     /// Deodexes into a temporary folder, assembles classes.dex from it, then writes a copy of the
     /// matching package with that classes.dex to the output folder. Each failed step logs, counts
-    /// one failure and returns false.
+    /// one failure and returns false; the tasks share the counters, so they count atomically.
     /// </summary>
     private bool DeodexSingleFile(string odexFile, int api)
     {
@@ -427,7 +427,7 @@ namespace SharedElements.Deodexer
         {
           Log(message);
         }
-        FailedFiles++;
+        Interlocked.Increment(ref FailedFiles);
         return false;
       }
       var classesDex = Path.Combine(tmpFolder, "classes.dex");
@@ -439,7 +439,7 @@ namespace SharedElements.Deodexer
         {
           Log(message);
         }
-        FailedFiles++;
+        Interlocked.Increment(ref FailedFiles);
         return false;
       }
       // The package must sit beside the odex file with the same name. For example, Foo.odex uses
@@ -451,7 +451,7 @@ namespace SharedElements.Deodexer
         if (File.Exists(zip) == false)
         {
           Log("Building binary failed, can't find target! File: " + odexFile);
-          FailedFiles++;
+          Interlocked.Increment(ref FailedFiles);
           return false;
         }
       }
@@ -469,17 +469,27 @@ namespace SharedElements.Deodexer
           Log("Deleting existing output file failed, exception: " + e.Message);
         }
       }
-      var zipFile = new ZipFile(zip);
-      // The old entry is removed first because DotNetZip will not add a second entry with the same
-      // name. The empty path places the new file at the archive root.
-      if (zipFile.ContainsEntry(Path.GetFileName(classesDex)))
+      try
       {
-        zipFile.RemoveEntry(Path.GetFileName(classesDex));
+        using (var zipFile = new ZipFile(zip))
+        {
+          // The old entry is removed first because DotNetZip will not add a second entry with the
+          // same name. The empty path places the new file at the archive root.
+          if (zipFile.ContainsEntry(Path.GetFileName(classesDex)))
+          {
+            zipFile.RemoveEntry(Path.GetFileName(classesDex));
+          }
+          zipFile.AddFile(classesDex, "");
+          // The source package is only read; the result goes to the output path.
+          zipFile.Save(output);
+        }
       }
-      zipFile.AddFile(classesDex, "");
-      // The source package is only read; the result goes to the output path.
-      zipFile.Save(output);
-      zipFile.Dispose();
+      catch (Exception e)
+      {
+        Log("Building binary failed! File: " + odexFile + ", exception: " + e.Message);
+        Interlocked.Increment(ref FailedFiles);
+        return false;
+      }
       try
       {
         Directory.Delete(tmpFolder, true);
@@ -488,7 +498,7 @@ namespace SharedElements.Deodexer
       {
         Log("Deleting tmp folder failed, exception: " + e.Message);
       }
-      SuccessfulFiles++;
+      Interlocked.Increment(ref SuccessfulFiles);
       UpdateStatusText();
       GC.Collect();
       return true;

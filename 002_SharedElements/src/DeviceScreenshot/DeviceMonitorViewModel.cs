@@ -92,6 +92,11 @@ namespace SharedElements.DeviceScreenshot
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
+        /// Makes checking and clearing CanTakeScreenshot one step, so only one capture runs.
+        /// </summary>
+        private readonly object ScreenshotLocker = new object();
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="DeviceMonitorViewModel" /> class.
         /// </summary>
         public DeviceMonitorViewModel()
@@ -136,6 +141,14 @@ namespace SharedElements.DeviceScreenshot
         }
 
         /// <summary>
+        /// Stops handling the device monitor's list changes; the window calls this when it closes.
+        /// </summary>
+        public void StopListening()
+        {
+            DeviceMonitor.DeviceListChanged -= DeviceMonitor_DeviceListChanged;
+        }
+
+        /// <summary>
         /// Takes a screenshot.
         /// </summary>
         /// <returns></returns>
@@ -146,17 +159,25 @@ namespace SharedElements.DeviceScreenshot
             // is allowed.
             return await Task.Run(() =>
             {
-                if (!CanTakeScreenshot) return null;
+                lock (ScreenshotLocker)
+                {
+                    if (!CanTakeScreenshot) return null;
 
-                // Cleared while capturing so the bound button is disabled and a second request
-                // returns null instead of starting another capture.
-                CanTakeScreenshot = false;
+                    // Cleared while capturing so the bound button is disabled and a second request
+                    // returns null instead of starting another capture.
+                    CanTakeScreenshot = false;
+                }
                 IsTakingScreenshot = true;
-                byte[] screenshot = SelectedDevice.GetScreenshotData();
-
-                IsTakingScreenshot = false;
-                CanTakeScreenshot = true;
-                return screenshot;
+                try
+                {
+                    return SelectedDevice.GetScreenshotData();
+                }
+                finally
+                {
+                    // Also after a failed capture, so the next one is allowed.
+                    IsTakingScreenshot = false;
+                    CanTakeScreenshot = true;
+                }
             });
         }
 

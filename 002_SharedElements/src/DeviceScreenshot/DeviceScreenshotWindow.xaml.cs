@@ -128,8 +128,8 @@ namespace SharedElements.DeviceScreenshot
                 // Checked on every capture because the folder may have been changed through the
                 // folder dialog.
                 if (!Directory.Exists(ImageFolder)) Directory.CreateDirectory(ImageFolder);
-                // Replace and Delete stay disabled during the capture and are enabled again when
-                // SelectedScreenshot is set below.
+                // Replace and Delete stay disabled during the capture and are enabled again
+                // afterwards while a screenshot is selected.
                 CanDeleteScreenshot = false;
                 ImageCounter++;
 
@@ -154,6 +154,10 @@ namespace SharedElements.DeviceScreenshot
                 Logger.LogError("Error while taking screenshot");
                 Logger.LogError(exception);
             }
+            finally
+            {
+                CanDeleteScreenshot = SelectedScreenshot != null;
+            }
         }
 
         private async void btnReplaceScreenshot_Click(object sender, RoutedEventArgs e)
@@ -174,11 +178,14 @@ namespace SharedElements.DeviceScreenshot
 
                 // Save image
                 SelectedScreenshot.ReplaceScreenshot(screenshotData);
-                CanDeleteScreenshot = true;
             }
             catch (Exception exception)
             {
                 Logger.LogError("Error while replacing screenshot, exception: " + exception.Message);
+            }
+            finally
+            {
+                CanDeleteScreenshot = SelectedScreenshot != null;
             }
         }
 
@@ -207,7 +214,9 @@ namespace SharedElements.DeviceScreenshot
         /// <returns></returns>
         private string GetNextScreenshotName()
         {
-            // File name from the counter, e.g. 4 gives "Screenshot-4.png".
+            // File name from the counter, e.g. 4 gives "Screenshot-4.png". Numbers whose file is
+            // already in the folder are skipped, so no earlier screenshot is overwritten.
+            while (File.Exists(Path.Combine(ImageFolder, $"Screenshot-{ImageCounter}.png"))) ImageCounter++;
             return $"Screenshot-{ImageCounter}.png";
         }
 
@@ -223,6 +232,7 @@ namespace SharedElements.DeviceScreenshot
         private void DeviceScreenshotWindow_OnClosed(object sender, EventArgs e)
         {
             // Device monitoring is stopped when this window closes.
+            DeviceMonitorViewModel?.StopListening();
             DeviceMonitor.StopMonitoring();
         }
 

@@ -270,8 +270,9 @@ namespace SharedElements.LogcatViewer
             if(!IsRunning) return;
 
             IsRunning = false;
-            // Clears the timeout token so the next start registers a fresh timeout instead of
-            // resetting this one.
+            // Deletes a pending timeout, so it can't mark this stopped session as running, and
+            // clears the token so the next start registers a fresh timeout.
+            if (!string.IsNullOrEmpty(InitialDataTimeout)) TimeoutHelper.DeleteTimeOut(InitialDataTimeout);
             InitialDataTimeout = "";
             InitialDataTransferFinished = false;
             try
@@ -290,6 +291,7 @@ namespace SharedElements.LogcatViewer
                 // logged, and the model still counts as stopped.
                 Logger.LogError("Can't stop logcat, error: " + e.Message);
             }
+            LogcatProcess.Dispose();
             ProgressMessage = "Ready!";
         }
 
@@ -551,9 +553,10 @@ namespace SharedElements.LogcatViewer
         {
             Task.Run(() =>
             {
-                // The filtered path saves a copy of VisibleLog. Each entry becomes one line via
-                // ToString.
-                var toSave = (filtered ? VisibleLog.ToList() : CompleteLog);
+                // Saves a copy taken under the lock, since the listener adds lines meanwhile. Each
+                // entry becomes one line via ToString.
+                List<LogcatEntry> toSave;
+                lock (_locker) toSave = filtered ? VisibleLog.ToList() : CompleteLog.ToList();
                 var formatted = toSave.Select(e => e.ToString()).ToList();
                 try
                 {
@@ -600,7 +603,8 @@ namespace SharedElements.LogcatViewer
                     Pastebin.Login(credentialDialog.UserName, credentialDialog.Password);
                 }
 
-                List<LogcatEntry> toSave = filtered ? VisibleLog.ToList() : CompleteLog;
+                List<LogcatEntry> toSave;
+                lock (_locker) toSave = filtered ? VisibleLog.ToList() : CompleteLog.ToList();
                 IEnumerable<string> saving = toSave.Select(e => e.ToString());
                 StringBuilder bd = new StringBuilder();
                 foreach (var line in saving)
