@@ -97,7 +97,7 @@ namespace SharedElements.Deodexer
     /// </summary>
     public string InputFolder
     {
-      get { return _InputFolder; ; }
+      get { return _InputFolder; }
       private set
       {
         _InputFolder = value;
@@ -240,9 +240,9 @@ namespace SharedElements.Deodexer
     {
       // The selection is copied first because removing items from the bound list changes
       // SelectedItems while it is being walked.
-      var tmp = new object[lbxSelectedFiles.SelectedItems.Count];
-      lbxSelectedFiles.SelectedItems.CopyTo(tmp, 0);
-      var files = tmp.ToList();
+      var selectedItems = new object[lbxSelectedFiles.SelectedItems.Count];
+      lbxSelectedFiles.SelectedItems.CopyTo(selectedItems, 0);
+      var files = selectedItems.ToList();
       // Happens if selected is empty
       if (files.Count == 0)
       {
@@ -251,12 +251,12 @@ namespace SharedElements.Deodexer
 
       foreach (var file in files)
       {
-        var cast = file as string;
-        if (string.IsNullOrEmpty(cast) == false)
+        var filePath = file as string;
+        if (string.IsNullOrEmpty(filePath) == false)
         {
-          if (SelectedOdexFiles.Contains(cast))
+          if (SelectedOdexFiles.Contains(filePath))
           {
-            SelectedOdexFiles.Remove(cast);
+            SelectedOdexFiles.Remove(filePath);
           }
         }
       }
@@ -317,9 +317,9 @@ namespace SharedElements.Deodexer
       try
       {
         // Only the folder itself is searched, not subfolders, and the previous list is replaced.
-        var enumerate = Directory.EnumerateFiles(InputFolder, "*.odex");
+        var odexFiles = Directory.EnumerateFiles(InputFolder, "*.odex");
         SelectedOdexFiles.Clear();
-        foreach (var file in enumerate)
+        foreach (var file in odexFiles)
         {
           SelectedOdexFiles.Add(file);
         }
@@ -391,7 +391,7 @@ namespace SharedElements.Deodexer
       }
 
       // And... go!
-      await Task.Run((Action)ProcessingLoop);
+      await Task.Run(ProcessingLoop);
     }
 
     private void TextBoxBase_OnTextChanged(object sender, TextChangedEventArgs e)
@@ -419,11 +419,11 @@ namespace SharedElements.Deodexer
       Log($"Deodexing file: '{odexFile}'");
       var tmpFolder = Path.Combine(Path.GetTempPath(), FileSystem.GetRandomName(10));
       Directory.CreateDirectory(tmpFolder);
-      var deResult = SmaliTool.Deodex(odexFile, FrameworkFolder, api, tmpFolder, false);
-      if (deResult.Succeeded == false)
+      var deodexResult = SmaliTool.Deodex(odexFile, FrameworkFolder, api, tmpFolder, false);
+      if (deodexResult.Succeeded == false)
       {
         Log("Deodexing failed! File: " + odexFile);
-        foreach (var message in deResult.Messages)
+        foreach (var message in deodexResult.Messages)
         {
           Log(message);
         }
@@ -504,7 +504,7 @@ namespace SharedElements.Deodexer
       return true;
     }
 
-    private void btnanCancel_Click(object sender, RoutedEventArgs e)
+    private void btnCancel_Click(object sender, RoutedEventArgs e)
     {
       // Only stops new files from starting; tasks already running are allowed to finish.
       CancellationPending = true;

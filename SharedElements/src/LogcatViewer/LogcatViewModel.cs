@@ -227,7 +227,7 @@ namespace SharedElements.LogcatViewer
             // Both flags are set before the process starts so the first output lines already see
             // the initial-load state.
             IsRunning = true;
-            // Switched on so that HandleMessage can switch it off at the first timestamped line of
+            // Switched on so that HandleMessage can switch it off at the first real logcat entry of
             // the initial dump.
             UpdateVisibleLog = true;
 
@@ -249,7 +249,7 @@ namespace SharedElements.LogcatViewer
             };
             // Create the logcat process with this process info
             LogcatProcess = new Process { StartInfo = procInfo };
-            LogcatProcess.OutputDataReceived += (LogcatProcess_OutputDataReceived);
+            LogcatProcess.OutputDataReceived += LogcatProcess_OutputDataReceived;
             // Standard error goes through the same handler, so adb error lines enter the log like
             // normal output.
             LogcatProcess.ErrorDataReceived += LogcatProcess_OutputDataReceived;
@@ -324,7 +324,7 @@ namespace SharedElements.LogcatViewer
             // Handle this message
             var parsed = HandleMessage(e.Data);
 
-            // adb first sends its buffered history as a fast burst. Each timestamped line during
+            // adb first sends its buffered history as a fast burst. Each real logcat entry during
             // that burst restarts one shared timeout, and once the 800 timeout elapses with no
             // such line, live redrawing resumes with a single rebuild.
             if (parsed && !InitialDataTransferFinished && IsRunning)
@@ -355,9 +355,9 @@ namespace SharedElements.LogcatViewer
         /// <param name="msg"></param>
         private bool HandleMessage(string msg)
         {
-            bool HasUtc;
-            var entry = LogcatEntry.GenerateEntry(msg, out HasUtc);
-            // During the initial burst, the first timestamped line turns live redrawing off so the
+            bool isRealEntry;
+            var entry = LogcatEntry.GenerateEntry(msg, out isRealEntry);
+            // During the initial burst, the first real logcat entry turns live redrawing off so the
             // history is not re-filtered once per line. The timeout in the output handler turns it
             // back on.
             if (!InitialDataTransferFinished)
@@ -365,7 +365,7 @@ namespace SharedElements.LogcatViewer
                 if (UpdateVisibleLog)
                 {
                     // Wait a little bit, don't draw logcat
-                    if (HasUtc)
+                    if (isRealEntry)
                     {
                         UpdateVisibleLog = false; // We need to have this flag because we need a bit of time on stance
                     }
@@ -385,8 +385,8 @@ namespace SharedElements.LogcatViewer
                 }
             }
             EntryCounter = CompleteLog.Count;
-            // Returns whether the line carried a timestamp, not whether an entry was added.
-            return HasUtc;
+            // Returns whether the line is a real logcat entry, not whether an entry was added.
+            return isRealEntry;
         }
 
         /// <summary>

@@ -75,11 +75,11 @@ namespace SharedElements.LogcatViewer
             SaveFilteredLog = true;
 
             // Set our syntax highlighter
-            var docc = new LogcatColorizerLineTransformer(texteditor.Document);
+            var transformer = new LogcatColorizerLineTransformer(texteditor.Document);
             // The colourizer runs as a line transformer on every redraw, using the filter text the
             // model forwards to it.
-            texteditor.TextArea.TextView.LineTransformers.Add(docc);
-            LogcatViewModel.Transformer = docc;
+            texteditor.TextArea.TextView.LineTransformers.Add(transformer);
+            LogcatViewModel.Transformer = transformer;
 
             ApplyBaseColorToSelection();
 
@@ -94,7 +94,7 @@ namespace SharedElements.LogcatViewer
         {
             if (!AppSettings.UISettings.Instance.ApplyBaseColorToSelectionBackground) return;
 
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
                                                               {
                                                                   texteditor.TextArea.SelectionCornerRadius = 0;
                                                                   texteditor.TextArea.SelectionBrush =
@@ -108,7 +108,7 @@ namespace SharedElements.LogcatViewer
                                                                           new System.Windows.Media.SolidColorBrush(
                                                                               AppSettings.UISettings.Instance.BaseColor),
                                                                           1);
-                                                              }));
+                                                              });
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace SharedElements.LogcatViewer
             // The event is raised from output and task threads, so the editor is updated through
             // the dispatcher. Invoke blocks the raising thread until the UI has taken the new
             // text.
-            Dispatcher.Invoke((Action) (() =>
+            Dispatcher.Invoke(() =>
                                         {
                                             // Replaces the whole document on each change, reading
                                             // the generated text once.
@@ -131,7 +131,7 @@ namespace SharedElements.LogcatViewer
                                             {
                                                 texteditor.ScrollToEnd();
                                             }
-                                        }));
+                                        });
         }
 
         /// <summary>
