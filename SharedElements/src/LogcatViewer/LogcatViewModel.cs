@@ -480,23 +480,23 @@ namespace SharedElements.LogcatViewer
         private string GenerateLogcatText()
         {
             // First we will copy the current visible log since we're not gonna foreach the actual filtered visible log
-            List<LogcatEntry> sendingToStr;
+            List<LogcatEntry> visibleLogCopy;
 
             lock (_locker)
             {
-                sendingToStr = VisibleLog.ToList();
+                visibleLogCopy = VisibleLog.ToList();
             }
             
             // apparently StringBuilder.Append + StringBuilder.Tostring() is faster then String += operator
-            StringBuilder bd = new StringBuilder();
-            foreach (var log in sendingToStr)
+            StringBuilder builder = new StringBuilder();
+            foreach (var log in visibleLogCopy)
             {
                 // Each entry is written through its ToString, and every line, including the last,
                 // ends in CRLF.
-                bd.Append(log);
-                bd.Append("\r\n");
+                builder.Append(log);
+                builder.Append("\r\n");
             }
-            return bd.ToString();
+            return builder.ToString();
         }
 
         /// <summary>
@@ -606,17 +606,17 @@ namespace SharedElements.LogcatViewer
                 List<LogcatEntry> toSave;
                 lock (_locker) toSave = filtered ? VisibleLog.ToList() : CompleteLog.ToList();
                 IEnumerable<string> saving = toSave.Select(e => e.ToString());
-                StringBuilder bd = new StringBuilder();
+                StringBuilder builder = new StringBuilder();
                 foreach (var line in saving)
                 {
-                    bd.Append(line + "\r\n");
+                    builder.Append(line + "\r\n");
                 }
 
                 // Upload it now
                 string url, statusText;
                 // Posted as unlisted. On success url holds the paste address, and on failure
                 // statusText holds the reason.
-                bool result = Pastebin.Send(bd.ToString(), title, Pastebin.PasteVisibility.Unlisted, out url, out statusText);
+                bool result = Pastebin.Send(builder.ToString(), title, Pastebin.PasteVisibility.Unlisted, out url, out statusText);
 
                 // Open it
                 if (result)
