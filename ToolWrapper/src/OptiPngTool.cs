@@ -82,10 +82,9 @@ namespace ToolWrapper
                         argsString += nextFileString;
                     }
 
-                    string args = String.Format("{0}", argsString);
-                    Logger.LogDebug("OptiPng arg length: " + args.Length);
+                    Logger.LogDebug("OptiPng arg length: " + argsString.Length);
 
-                    ProcessStartInfo pngStartInfo = new ProcessStartInfo(OptiPngPath, args)
+                    ProcessStartInfo pngStartInfo = new ProcessStartInfo(OptiPngPath, argsString)
                     {
                         CreateNoWindow = true,
                         RedirectStandardOutput = true,

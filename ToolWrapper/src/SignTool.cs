@@ -46,12 +46,12 @@ namespace ToolWrapper
             Logger.Log("Signing file: " + binaryPath);
 
             //Make a copy to temp folder because signapk.jar seems to alter the name to unsigned when input == output
-            var tmpTmpFolderPath = FileSystem.GetRandomTmpFolder(6);
+            var tmpFolderPath = FileSystem.GetRandomTmpFolder(6);
             // The input and output names differ so that the signed file keeps the original file
             // name.
-            var tmpUnsignedBinaryPath = Path.Combine(tmpTmpFolderPath, "tmp.bin");
-            var tmpSignedBinaryPath = Path.Combine(tmpTmpFolderPath, Path.GetFileName(binaryPath));
-            Directory.CreateDirectory(tmpTmpFolderPath);
+            var tmpUnsignedBinaryPath = Path.Combine(tmpFolderPath, "tmp.bin");
+            var tmpSignedBinaryPath = Path.Combine(tmpFolderPath, Path.GetFileName(binaryPath));
+            Directory.CreateDirectory(tmpFolderPath);
             try
             {
                 // File.Copy without overwrite fails if tmp.bin exists, which a fresh random folder
@@ -61,7 +61,7 @@ namespace ToolWrapper
             catch (Exception e)
             {
                 Logger.LogError("Error while copying binary to temp location: " + e.Message);
-                Directory.Delete(tmpTmpFolderPath, true);
+                Directory.Delete(tmpFolderPath, true);
                 return false;
             }
 
@@ -114,7 +114,7 @@ namespace ToolWrapper
             {
                 Logger.Log("SignTool failed, see log for further information.");
                 Logger.LogDebug("Exitcode: " + exitCode);
-                Directory.Delete(tmpTmpFolderPath, true);
+                Directory.Delete(tmpFolderPath, true);
                 return false;
             }
 
@@ -141,7 +141,7 @@ namespace ToolWrapper
                 catch(Exception e2)
                 {
                     Logger.LogError("Error while copying signed binary to alternate location! Exception: " + e2.Message);
-                    Directory.Delete(tmpTmpFolderPath, true);
+                    Directory.Delete(tmpFolderPath, true);
                     return false;
                 }
             }
@@ -149,7 +149,7 @@ namespace ToolWrapper
             // True is also returned when only the alternate copy was written, which leaves the
             // original unsigned.
             Logger.LogDebug("Successfully signed file.");
-            Directory.Delete(tmpTmpFolderPath, true);
+            Directory.Delete(tmpFolderPath, true);
             return true;
         }
     }

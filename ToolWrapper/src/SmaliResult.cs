@@ -8,9 +8,9 @@ namespace ToolWrapper
     /// </summary>
     public class SmaliResult
     {
-        public SmaliResult(bool suceeded, List<string> messages)
+        public SmaliResult(bool succeeded, List<string> messages)
         {
-            Succeeded = suceeded;
+            Succeeded = succeeded;
             Messages = messages;
         }
 

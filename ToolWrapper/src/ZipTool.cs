@@ -13,23 +13,22 @@ namespace ToolWrapper {
 		public static bool Unzip(string zipPath, string workingDir) {
 			try {
 				var zipName = Path.GetFileName(zipPath);
-				var zipTargetPath = workingDir;
-				Logger.LogDebug($"Unzipping '{zipName}' to '{zipTargetPath}'");
+				Logger.LogDebug($"Unzipping '{zipName}' to '{workingDir}'");
 
-				if (Directory.Exists(zipTargetPath)) {
-					Logger.LogDebug($"Deleting old Directory: {zipTargetPath}");
+				if (Directory.Exists(workingDir)) {
+					Logger.LogDebug($"Deleting old Directory: {workingDir}");
 					bool deleteEventSuccessful;
 					// Loops until the delete succeeds or the user picks Cancel. OK retries the
 					// delete.
 					do {
 						try {
-							Directory.Delete(zipTargetPath, true);
+							Directory.Delete(workingDir, true);
 							deleteEventSuccessful = true;
 						} catch (Exception) {
 							Logger.LogWarning("Can't delete old working dir...");
 							var decision = MessageBox.Show("Can't delete old working directory.\r\n" +
 														   "Please check if you have any running program using this path:\r\n" +
-														   $"{zipTargetPath}\r\n\r\nRetry?", "Error",
+														   $"{workingDir}\r\n\r\nRetry?", "Error",
 								MessageBoxButton.OKCancel, MessageBoxImage.Error);
 							// Cancel ends the loop with the old folder still there. Extraction
 							// then runs over it, and any file that already exists makes ExtractAll
@@ -39,10 +38,10 @@ namespace ToolWrapper {
 					} while (!deleteEventSuccessful);
 				}
 
-				Directory.CreateDirectory(zipTargetPath);
+				Directory.CreateDirectory(workingDir);
 				using (var archive = new Ionic.Zip.ZipFile(zipPath)) {
 					// The Throw action makes ExtractAll fail rather than overwrite an existing file.
-					archive.ExtractAll(zipTargetPath, Ionic.Zip.ExtractExistingFileAction.Throw);
+					archive.ExtractAll(workingDir, Ionic.Zip.ExtractExistingFileAction.Throw);
 				}
 			} catch (Exception ex) {
 				Logger.LogError($"Error while unzipping {zipPath}: {ex.Message}");
@@ -58,30 +57,29 @@ namespace ToolWrapper {
 		public static bool UnzipAPK(string apkPath, string workingDir) {
 			try {
 				var zipName = Path.GetFileNameWithoutExtension(apkPath);
-				var zipTargetPath = workingDir;
-				Logger.LogDebug($"Unzipping '{zipName}' to '{zipTargetPath}'");
+				Logger.LogDebug($"Unzipping '{zipName}' to '{workingDir}'");
 
-				if (Directory.Exists(zipTargetPath)) {
-					Logger.LogDebug($"Deleting old Directory: {zipTargetPath}");
+				if (Directory.Exists(workingDir)) {
+					Logger.LogDebug($"Deleting old Directory: {workingDir}");
 					bool deleteEventSuccessful;
 					do {
 						try {
-							Directory.Delete(zipTargetPath, true);
+							Directory.Delete(workingDir, true);
 							deleteEventSuccessful = true;
 						} catch (Exception) {
 							Logger.LogWarning("Can't delete old working dir...");
 							var decision = MessageBox.Show("Can't delete old working directory.\r\n" +
 														   "Please check if you have any running program using this path:\r\n" +
-														   $"{zipTargetPath}\r\n\r\nRetry?", "Error",
+														   $"{workingDir}\r\n\r\nRetry?", "Error",
 								MessageBoxButton.OKCancel, MessageBoxImage.Error);
 							deleteEventSuccessful = decision == MessageBoxResult.Cancel;
 						}
 					} while (!deleteEventSuccessful);
 				}
 
-				Directory.CreateDirectory(zipTargetPath);
+				Directory.CreateDirectory(workingDir);
 				using (var archive = new Ionic.Zip.ZipFile(apkPath)) {
-					archive.ExtractAll(zipTargetPath, Ionic.Zip.ExtractExistingFileAction.Throw);
+					archive.ExtractAll(workingDir, Ionic.Zip.ExtractExistingFileAction.Throw);
 				}
 				return true;
 			} catch (Exception ex) {

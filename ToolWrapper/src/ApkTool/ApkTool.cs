@@ -146,14 +146,12 @@ namespace ToolWrapper.ApkTool
             // the models. The events arrive on a worker thread, so the collections here must
             // tolerate updates from outside the UI thread. One watcher serves every reload.
             if (Watcher != null) return;
-            var watcher = Watcher = new FileSystemWatcher(ApkToolFolder, "*.jar");
-            {
-                watcher.Changed += watcher_Changed;
-                watcher.Created += watcher_Changed;
-                watcher.Deleted += watcher_Changed;
+            Watcher = new FileSystemWatcher(ApkToolFolder, "*.jar");
+            Watcher.Changed += watcher_Changed;
+            Watcher.Created += watcher_Changed;
+            Watcher.Deleted += watcher_Changed;
 
-                watcher.EnableRaisingEvents = true;
-            }
+            Watcher.EnableRaisingEvents = true;
         }
 
         private static void watcher_Changed(object sender, FileSystemEventArgs e)
@@ -602,8 +600,7 @@ namespace ToolWrapper.ApkTool
                 var matcher = Regex.Match(output, regex, RegexOptions.IgnoreCase);
                 if (matcher.Success)
                 {
-                    string version = matcher.Value;
-                    return version;
+                    return matcher.Value;
                 }
             }
 

@@ -98,10 +98,9 @@ namespace ToolWrapper.JavaSource
             // output handlers, so this waits for both before ExitCode and the output are read.
             process.WaitForExit();
 
-            var x = output[0];
             // Empty lines, including the ones from the null Data of the final stream events, are
             // dropped before logging.
-            foreach (var line in x.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (var line in output[0].Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
             {
                 Logger.LogDebug("Dex2Jar: " + line);
             }
