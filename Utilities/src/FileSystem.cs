@@ -147,9 +147,8 @@ namespace Utilities
         /// <returns>Returns true in case of success; otherwise false.</returns>
         public static bool DeleteFolderWithErrorHandling(string folderPath)
         {
-            // The loop ends when retry is true, so despite its name, retry set to true means stop
-            // trying.
-            bool retry;
+            // The loop ends once the user chooses to ignore the error.
+            bool ignoreError;
 
             do
             {
@@ -168,9 +167,9 @@ namespace Utilities
                                                                            "Error while deleting folder",
                                                                            System.Windows.MessageBoxButton.YesNoCancel);
 
-                    // Yes leaves retry false and loops again. No sets it true and ends the loop,
-                    // and the method still returns true after the ignored failure.
-                    retry = result != MessageBoxResult.Yes;
+                    // Yes leaves ignoreError false and loops again. No sets it true and ends the
+                    // loop, and the method still returns true after the ignored failure.
+                    ignoreError = result != MessageBoxResult.Yes;
 
                     // second chance
                     if (result == MessageBoxResult.Cancel)
@@ -181,7 +180,7 @@ namespace Utilities
                     }
                 }
             }
-            while (!retry);
+            while (!ignoreError);
 
             // Reached only after the user chose No, so true here means "continue", not "deleted".
             return true;
@@ -430,9 +429,9 @@ namespace Utilities
                 {
                     // Entries are split on ";" and empty ones are dropped, so "a;;b;" gives two
                     // folders. Entries are not trimmed or unquoted.
-                    string[] v = values.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] folders = values.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    foreach (var path in v)
+                    foreach (var path in folders)
                     {
                         // A PATH entry with invalid path characters would make Combine throw, so
                         // it is skipped.

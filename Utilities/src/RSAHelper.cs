@@ -58,12 +58,12 @@ namespace Utilities
             return Base64.ByteToBase64(encrypted);
         }
 
-        public static byte[] Encrypt(byte[] cipherData)
+        public static byte[] Encrypt(byte[] plainData)
         {
-            if (cipherData == null) throw new ArgumentNullException(nameof(cipherData));
+            if (plainData == null) throw new ArgumentNullException(nameof(plainData));
             // Passing false selects PKCS#1 v1.5 padding, which limits input to the key size minus
             // 11 bytes, for example 501 bytes for a 4096-bit key.
-            return RSA.Encrypt(cipherData, false);
+            return RSA.Encrypt(plainData, false);
         }
     }
 }
