@@ -351,12 +351,12 @@ namespace Utilities
 
                         if (!String.IsNullOrEmpty(versionKey))
                         {
-                            // A null key2 falls through to the JDK lookup rather than returning.
-                            using (var key2 = key.OpenSubKey(currentVersion))
+                            // A null versionSubKey falls through to the JDK lookup rather than returning.
+                            using (var versionSubKey = key.OpenSubKey(currentVersion))
                             {
-                                if (key2 != null)
+                                if (versionSubKey != null)
                                 {
-                                    return System.IO.Path.Combine(key2.GetValue("JavaHome").ToString(),
+                                    return System.IO.Path.Combine(versionSubKey.GetValue("JavaHome").ToString(),
                                                                   @"bin\java.exe");
                                 }
                             }
@@ -381,11 +381,11 @@ namespace Utilities
 
                         if (!string.IsNullOrEmpty(versionKey))
                         {
-                            using (var key2 = key.OpenSubKey(currentVersion))
+                            using (var versionSubKey = key.OpenSubKey(currentVersion))
                             {
-                                if (key2 != null)
+                                if (versionSubKey != null)
                                 {
-                                    return System.IO.Path.Combine(key2.GetValue("JavaHome").ToString(),
+                                    return System.IO.Path.Combine(versionSubKey.GetValue("JavaHome").ToString(),
                                                                   @"bin\java.exe");
                                 }
                             }
